@@ -9,7 +9,8 @@ using ComBridge.ServiceReference;
 
 namespace ComBridge.Stubs
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    // Mono's WCF sends a FaultException's own text only when exception details are included.
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class AppServerStub : IAppServerContract
     {
         /// <summary>Data packets by provider name, kept for the whole server.</summary>
@@ -144,6 +145,10 @@ namespace ComBridge.Stubs
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             Served("AS_GetRecords", ProviderName);
+            if (CommandText == null)
+            {
+                throw new FaultException("CommandText is required");
+            }
             RecsOut = 1;
             OwnerData = CommandText + ":" + string.Join(",", Params);
             return Packet(ProviderName);

@@ -2,7 +2,6 @@
 // Arguments: host port user password company
 using System;
 using System.Text;
-using ComBridge;
 
 namespace ComBridge.Example
 {

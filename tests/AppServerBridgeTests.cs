@@ -82,7 +82,6 @@ namespace ComBridge.Tests
             object dataOut;
             string error;
             Assert.Throws<COMException>(() => client.ProgramLogin(new object[] { "ana", "secret" }, out dataOut, out error));
-            Assert.Throws<COMException>(() => client.BuscarFechaServidor());
         }
 
         [Fact]

@@ -20,7 +20,7 @@ namespace ComBridge
     {
         /// <summary>
         /// User-facing text appended to the exception type name when a call times out or, in the
-        /// later methods, when the connection fails.
+        /// later methods and AS_ApplyUpdates, when the connection fails.
         /// </summary>
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         
@@ -98,8 +98,10 @@ namespace ComBridge
         }
 
         /// <summary>
-        /// Data-provider update call. A communication failure or timeout triggers one reconnect and
-        /// a single retry; a failure during the retry is not caught here.
+        /// Data-provider update call. A communication failure or timeout triggers one reconnect. The
+        /// delta is sent again only when the channel had already faulted, so it never reached the
+        /// server; otherwise it may have been applied, and a COMException is raised. A failure
+        /// during the retry is not caught here.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {            
@@ -123,7 +125,7 @@ namespace ComBridge
             {
                 throw new COMException(fex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationObjectFaultedException)
             {
                 InicializaServer();
                 // ErrorCount and OwnerData are assigned again by the retried call.
@@ -138,19 +140,15 @@ namespace ComBridge
                     return Result;
                 }                
             }
-            catch (TimeoutException)
+            catch (CommunicationException cex)
             {
                 InicializaServer();
-                Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (Result == null)
-                {
-                     return System.DBNull.Value;
-                }
-                else
-                {
-                    return Result;
-                }
+                throw new COMException(cex.GetType().FullName + Message);
+            }
+            catch (TimeoutException tex)
+            {
+                InicializaServer();
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (System.Exception ex)
             {
@@ -596,8 +594,9 @@ namespace ComBridge
         }
 
         /// <summary>
-        /// SQL execution retries once after a reconnect on a communication failure or timeout, so a
-        /// statement whose reply was lost may run twice on the server.
+        /// A communication failure or timeout triggers one reconnect. The statement is sent again
+        /// only when the channel had already faulted, so it never reached the server; otherwise it
+        /// may have run before its reply was lost, and a COMException is raised.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)  
         {
@@ -616,7 +615,7 @@ namespace ComBridge
             {
                 throw new COMException(fex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationObjectFaultedException)
             {
                 InicializaServer();
                 object[] LsPrograma;
@@ -627,15 +626,15 @@ namespace ComBridge
                 pDataOUT = chao;
                 return iReturn;
             }
-            catch (TimeoutException)
+            catch (CommunicationException cex)
             {
                 InicializaServer();
-                object[] LsPrograma;
-                LsPrograma = (object[])pDataIN;
-                object[] chao;
-                int iReturn = com.EjecutarSQL(LsPrograma, out chao, out pStError);
-                pDataOUT = chao;
-                return iReturn;
+                throw new COMException(cex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException tex)
+            {
+                InicializaServer();
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
             catch (System.Exception ex)
             {

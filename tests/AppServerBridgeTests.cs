@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using ComBridge.ServiceReference;
 using ComBridge.Stubs;
 using Xunit;
 
@@ -195,20 +196,66 @@ namespace ComBridge.Tests
         [Fact]
         public void RetryingCallsReconnectAndLogInAgainAfterTheServerDropsTheSession()
         {
+            Apply("kept", "rows");
             var other = LoggedIn("reconnecting");
             host.Close();
             host = AppServerStub.Open("127.0.0.1", port);
 
-            object dataOut;
-            string error;
-            Assert.Equal(0, other.EjecutarSQL(new object[] { "select 2" }, out dataOut, out error));
-            Assert.Equal(new object[] { "select 2" }, (object[])dataOut);
+            object Params = "";
+            object ownerData = "";
+            int recsOut;
+            object packet = other.AS_GetRecords("kept", -1, out recsOut, 0, "", ref Params, ref ownerData);
+            Assert.Equal("rows", Encoding.UTF8.GetString((byte[])packet));
             lock (AppServerStub.Log)
             {
                 Assert.Equal(2, AppServerStub.Log.FindAll(line => line == "ProgramLogin reconnecting").Count);
             }
+            object dataOut;
             Assert.Throws<COMException>(() => bridge.Generic(new object[] { "a" }, out dataOut));
             other.Dispose();
+        }
+
+        /// <summary>Does the work of EjecutarSQL and AS_ApplyUpdates, then drops the session before replying.</summary>
+        public class ReplyLostStub : AppServerStub, IAppServerContract
+        {
+            public new int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+            {
+                int code = base.EjecutarSQL(pDataIN, out pDataOUT, out pStError);
+                OperationContext.Current.Channel.Abort();
+                return code;
+            }
+
+            public new object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+            {
+                object result = base.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                OperationContext.Current.Channel.Abort();
+                return result;
+            }
+        }
+
+        [Fact]
+        public void StatementsAndUpdatesWhoseReplyIsLostAreNotSentAgain()
+        {
+            host.Close();
+            host = new ServiceHost(typeof(ReplyLostStub));
+            host.AddServiceEndpoint(typeof(IAppServerContract), new NetTcpBinding(SecurityMode.None),
+                "net.tcp://127.0.0.1:" + port + "/AppServer");
+            host.Open();
+            var client = LoggedIn("lost");
+
+            object dataOut;
+            string error;
+            Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "insert once" }, out dataOut, out error));
+            int errorCount;
+            object ownerData = "";
+            Assert.Throws<COMException>(() => client.AS_ApplyUpdates("once", new byte[1], -1, out errorCount, ref ownerData));
+            lock (AppServerStub.Log)
+            {
+                Assert.Single(AppServerStub.Log.FindAll(line => line == "EjecutarSQL insert once"));
+                Assert.Single(AppServerStub.Log.FindAll(line => line == "AS_ApplyUpdates once"));
+                Assert.Equal(3, AppServerStub.Log.FindAll(line => line == "ProgramLogin lost").Count);
+            }
+            client.Dispose();
         }
 
         [Fact]

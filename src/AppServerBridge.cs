@@ -69,7 +69,11 @@ namespace ComBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // The earlier channel is replaced without being closed.
+            // The earlier channel is aborted, not closed, because Close on a faulted channel throws.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             var serviceWrapper = new ServiceWrapper<IAppServerContract>(valueA, valueB);
             com = serviceWrapper.Channel;
         }

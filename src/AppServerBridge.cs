@@ -428,24 +428,24 @@ namespace ComBridge
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] hola;
+            object[] LsDataIN;
             // DBNull input is sent as { "" }, the same as in AS_DataRequest.
             if (pDataIN is DBNull)
             {
-                hola = new object[1];
-                hola[0] = "";
+                LsDataIN = new object[1];
+                LsDataIN[0] = "";
             }
             else
             {
-                hola = (object[])pDataIN;
+                LsDataIN = (object[])pDataIN;
             }
            
-            object[] chao;
+            object[] LsDataOUT;
             
             try
             {
-                int iReturn = com.Generic(hola, out chao);
-                pDataOUT = chao;
+                int iReturn = com.Generic(LsDataIN, out LsDataOUT);
+                pDataOUT = LsDataOUT;
                 return iReturn;
             }
             catch (FaultException fex)
@@ -522,9 +522,9 @@ namespace ComBridge
             {
                 object[] LsPrograma;
                 LsPrograma = (object[])pArrPrograma;
-                object[] chao;
-                com.BuscarPathProgramaArreglo(LsPrograma, pStParams, pStTipUsua, pStCodUsua, out chao);
-                pDataOUT = chao;
+                object[] LsDataOUT;
+                com.BuscarPathProgramaArreglo(LsPrograma, pStParams, pStTipUsua, pStCodUsua, out LsDataOUT);
+                pDataOUT = LsDataOUT;
             }
             catch (FaultException fex)
             {
@@ -609,10 +609,10 @@ namespace ComBridge
 
                 object[] LsPrograma;
                 LsPrograma = (object[])pDataIN;
-                object[] chao;
+                object[] LsDataOUT;
                 
-                int iReturn = com.EjecutarSQL(LsPrograma, out chao, out pStError);
-                pDataOUT = chao;
+                int iReturn = com.EjecutarSQL(LsPrograma, out LsDataOUT, out pStError);
+                pDataOUT = LsDataOUT;
                 return iReturn;
             }
             catch (FaultException fex)
@@ -624,10 +624,10 @@ namespace ComBridge
                 InicializaServer();
                 object[] LsPrograma;
                 LsPrograma = (object[])pDataIN;
-                object[] chao;
+                object[] LsDataOUT;
                 
-                int iReturn = com.EjecutarSQL(LsPrograma, out chao, out pStError);
-                pDataOUT = chao;
+                int iReturn = com.EjecutarSQL(LsPrograma, out LsDataOUT, out pStError);
+                pDataOUT = LsDataOUT;
                 return iReturn;
             }
             catch (CommunicationException cex)

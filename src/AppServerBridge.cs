@@ -251,8 +251,7 @@ namespace ComBridge
             
             try
             {
-                object request_return = com.AS_DataRequest(ProviderName, LsParams);
-                return request_return;
+                return com.AS_DataRequest(ProviderName, LsParams);
             }
             catch (FaultException fex)
             {
@@ -261,8 +260,7 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                object request_return = com.AS_DataRequest(ProviderName, LsParams);
-                return request_return;
+                return com.AS_DataRequest(ProviderName, LsParams);
             }
             catch (TimeoutException tex)
             {
@@ -278,8 +276,7 @@ namespace ComBridge
         {
             try
             {
-                object r = com.AS_GetProviderNames(); 
-                return r;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException fex)
             {
@@ -288,8 +285,7 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                object r = com.AS_GetProviderNames();
-                return r;
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException tex)
             {
@@ -306,8 +302,7 @@ namespace ComBridge
             
             try
             {
-                object r = com.AS_GetParams(ProviderName, ref OwnerData);
-                return r;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException fex)
             {
@@ -316,8 +311,7 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                object r = com.AS_GetParams(ProviderName, ref OwnerData);
-                return r;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException tex)
             {
@@ -334,8 +328,7 @@ namespace ComBridge
             
             try
             {
-                object r = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return r;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException fex)
             {
@@ -344,8 +337,7 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                object r = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return r;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException tex)
             {
@@ -468,11 +460,9 @@ namespace ComBridge
 
         public System.DateTime BuscarFechaServidor()
         {
-            System.DateTime liResult;
             try
             {
-                liResult = com.BuscarFechaServidor();
-                return liResult;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException fex)
             {
@@ -520,10 +510,8 @@ namespace ComBridge
 		{
             try
             {
-                object[] LsPrograma;
-                LsPrograma = (object[])pArrPrograma;
                 object[] LsDataOUT;
-                com.BuscarPathProgramaArreglo(LsPrograma, pStParams, pStTipUsua, pStCodUsua, out LsDataOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out LsDataOUT);
                 pDataOUT = LsDataOUT;
             }
             catch (FaultException fex)
@@ -548,10 +536,7 @@ namespace ComBridge
         {
             try 
             {
-                object[] LsPrograma;
-                LsPrograma = (object[])pDataIN;
-                int iReturn = com.GenerarRMT(LsPrograma);
-                return iReturn;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException fex)
             {
@@ -575,9 +560,7 @@ namespace ComBridge
         {
             try
             {
-                object[] LsPrograma;
-                LsPrograma = (object[])pDataIN;
-                   com.AsignaEmpresa(LsPrograma);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException fex)
             {
@@ -607,11 +590,9 @@ namespace ComBridge
             try
             {
 
-                object[] LsPrograma;
-                LsPrograma = (object[])pDataIN;
                 object[] LsDataOUT;
                 
-                int iReturn = com.EjecutarSQL(LsPrograma, out LsDataOUT, out pStError);
+                int iReturn = com.EjecutarSQL((object[])pDataIN, out LsDataOUT, out pStError);
                 pDataOUT = LsDataOUT;
                 return iReturn;
             }
@@ -622,11 +603,9 @@ namespace ComBridge
             catch (CommunicationObjectFaultedException)
             {
                 InicializaServer();
-                object[] LsPrograma;
-                LsPrograma = (object[])pDataIN;
                 object[] LsDataOUT;
                 
-                int iReturn = com.EjecutarSQL(LsPrograma, out LsDataOUT, out pStError);
+                int iReturn = com.EjecutarSQL((object[])pDataIN, out LsDataOUT, out pStError);
                 pDataOUT = LsDataOUT;
                 return iReturn;
             }

@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using ComBridge.ServiceReference;
 using ComBridge.Stubs;
 using Xunit;
@@ -36,10 +37,10 @@ namespace ComBridge.Tests
             host.Close();
         }
 
-        AppServerBridge LoggedIn(string user)
+        AppServerBridge LoggedIn(string user, int? through = null)
         {
             var client = new AppServerBridge();
-            client.Set_Appserver("127.0.0.1", port.ToString());
+            client.Set_Appserver("127.0.0.1", (through ?? port).ToString());
             object dataOut;
             string error;
             Assert.Equal(0, client.ProgramLogin(new object[] { user, "secret" }, out dataOut, out error));
@@ -215,39 +216,90 @@ namespace ComBridge.Tests
             other.Dispose();
         }
 
-        /// <summary>Does the work of EjecutarSQL and AS_ApplyUpdates, then drops the session before replying.</summary>
-        public class ReplyLostStub : AppServerStub, IAppServerContract
+        /// <summary>
+        /// Relays connections to the stand-in. Once armed, it closes the connection when the next
+        /// reply arrives, so the server has done the work and the client never sees the answer.
+        /// </summary>
+        class ReplyLosingRelay
         {
-            public new int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+            readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            public readonly int Port;
+            public volatile bool LoseNextReply;
+
+            public ReplyLosingRelay(int serverPort)
             {
-                int code = base.EjecutarSQL(pDataIN, out pDataOUT, out pStError);
-                OperationContext.Current.Channel.Abort();
-                return code;
+                listener.Start();
+                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            TcpClient client = listener.AcceptTcpClient();
+                            var server = new TcpClient("127.0.0.1", serverPort);
+                            Pump(client, server, false);
+                            Pump(server, client, true);
+                        }
+                    }
+                    catch (SocketException)
+                    {
+                    }
+                }) { IsBackground = true }.Start();
             }
 
-            public new object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+            public void Stop()
             {
-                object result = base.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                OperationContext.Current.Channel.Abort();
-                return result;
+                listener.Stop();
+            }
+
+            void Pump(TcpClient from, TcpClient to, bool replies)
+            {
+                new Thread(() =>
+                {
+                    var buffer = new byte[65536];
+                    try
+                    {
+                        int read;
+                        while ((read = from.GetStream().Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            if (replies && LoseNextReply)
+                            {
+                                LoseNextReply = false;
+                                break;
+                            }
+                            to.GetStream().Write(buffer, 0, read);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // The other direction closed both connections.
+                    }
+                    from.Close();
+                    to.Close();
+                }) { IsBackground = true }.Start();
             }
         }
 
         [Fact]
         public void StatementsAndUpdatesWhoseReplyIsLostAreNotSentAgain()
         {
+            // The stand-in listens on the port but takes the messages that are addressed to the relay.
+            var relay = new ReplyLosingRelay(port);
             host.Close();
-            host = new ServiceHost(typeof(ReplyLostStub));
+            host = new ServiceHost(typeof(AppServerStub));
             host.AddServiceEndpoint(typeof(IAppServerContract), new NetTcpBinding(SecurityMode.None),
-                "net.tcp://127.0.0.1:" + port + "/AppServer");
+                "net.tcp://127.0.0.1:" + relay.Port + "/AppServer", new Uri("net.tcp://127.0.0.1:" + port + "/AppServer"));
             host.Open();
-            var client = LoggedIn("lost");
+            var client = LoggedIn("lost", relay.Port);
 
             object dataOut;
             string error;
+            relay.LoseNextReply = true;
             Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "insert once" }, out dataOut, out error));
             int errorCount;
             object ownerData = "";
+            relay.LoseNextReply = true;
             Assert.Throws<COMException>(() => client.AS_ApplyUpdates("once", new byte[1], -1, out errorCount, ref ownerData));
             lock (AppServerStub.Log)
             {
@@ -256,6 +308,7 @@ namespace ComBridge.Tests
                 Assert.Equal(3, AppServerStub.Log.FindAll(line => line == "ProgramLogin lost").Count);
             }
             client.Dispose();
+            relay.Stop();
         }
 
         [Fact]
